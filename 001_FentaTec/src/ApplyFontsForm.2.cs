@@ -12,6 +12,7 @@ using System.Reflection;
 
 using StedySoft.SenseSDK;
 using StedySoft.SenseSDK.DrawingCE;
+using SenseAPIs = StedySoft.SenseSDK.DrawingCE.SenseAPIs;
 
 using KLIPTIKDEV;
 

@@ -68,8 +68,11 @@ namespace FentaTec
         {
             IImage iImage;
 
-            using( MemoryStream bmpStream = (MemoryStream)Assembly.GetExecutingAssembly().GetManifestResourceStream( "FentaTec.Resources." + resource + ".png" ) )
+            using( MemoryStream bmpStream = new MemoryStream() )
+            {
+                Assembly.GetExecutingAssembly().GetManifestResourceStream( "FentaTec.Resources." + resource + ".png" ).CopyTo( bmpStream );
                 ImagingFactory.GetImaging().CreateImageFromBuffer( bmpStream.GetBuffer(), (uint)bmpStream.Length, BufferDisposalFlag.BufferDisposalFlagNone, out iImage );
+            }
 
             return ( iImage );
         }

@@ -3,7 +3,7 @@ using System.Windows.Forms;
 using System.Reflection;
 using System.IO;
 using Microsoft.Win32;
-using BELDETODEV;
+using KLIPTIKDEV;
 
 namespace FentaTec
 {
@@ -24,7 +24,7 @@ namespace FentaTec
         static void Main()
         {
             string installationFolder = Path.GetDirectoryName(
-                Assembly.GetExecutingAssembly().GetName().CodeBase);
+                Assembly.GetExecutingAssembly().Location);
 
             // Copy the updater to the Windows folder if it is not there yet.
             if (!File.Exists("\\Windows\\EvdaBex.exe"))

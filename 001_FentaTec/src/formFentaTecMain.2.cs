@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Collections;
 using System.Windows.Forms;
 
-using SOLTABEX;
+using KLIPTIKDEV;
 using StedySoft.SenseSDK;
 using StedySoft.SenseSDK.DrawingCE;
 using Microsoft.Win32;
@@ -963,7 +963,7 @@ namespace FentaTec
 					Cursor.Current = Cursors.Default;
 				}
 
-				Bitmap picbmp = new Bitmap(_directory + "\\PREVIEWS\\" + font + ".png");
+				Bitmap picbmp = new Bitmap(System.IO.Path.GetFullPath(_directory + "\\PREVIEWS\\" + font + ".png"));
 				Image picIm = picbmp;
 
 				pbxPreview.Height = picIm.Height;
@@ -1007,7 +1007,7 @@ namespace FentaTec
 
 		private void formFentaTecMain_Load(object sender, System.EventArgs e)
 		{
-			_directory = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
+			_directory = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
 
 			int fRun = int.Parse(RegistryManager.GetKeyValue(_appName, "FirstRun"));
 			if (fRun == 1)

@@ -1,0 +1,21 @@
+using System.Windows.Forms;
+
+namespace FentaTec.Tests
+{
+    // Runs a job that ends the program in a process of its own, for the test that watches it:
+    // `FentaTec.Tests.exe softreset` taps the soft reset button and answers Yes.
+    public static class Program
+    {
+        public static void Main(string[] args)
+        {
+            if (args.Length == 1 && args[0] == "softreset")
+            {
+                Form main = TestDevice.OpenMain();
+                using (new Answers(DialogResult.Yes))
+                {
+                    TestDevice.Tap(TestDevice.Item<StedySoft.SenseSDK.SensePanelButtonItem>(main, "Перезагрузить устройство"));
+                }
+            }
+        }
+    }
+}
