@@ -59,7 +59,7 @@ case "$1" in
         HOME=$(mktemp -d) mono "$runner" tests/bin/Debug/net48/FentaTec.Tests.exe -noshadow | tee /tmp/fentatec-tests.log
         status=${PIPESTATUS[0]}
         sed -n 's/.*Total: \([0-9]*\), Errors: \([0-9]*\), Failed: \([0-9]*\), Skipped: \([0-9]*\).*/\1 \2 \3 \4/p' /tmp/fentatec-tests.log |
-            tail -n 1 | { read -r total errors failed skipped; echo "$((total - failed - skipped)) passed, $((failed + errors)) failed, $skipped skipped"; }
+            tail -n 1 | { read -r total errors failed skipped && echo "$((total - failed - skipped)) passed, $((failed + errors)) failed, $skipped skipped"; } || true
         exit "$status"
         ;;
     start)

@@ -173,7 +173,8 @@ namespace FentaTec.Tests
         }
     }
 
-    // Answers the modal message boxes as a user would, in turn, and keeps what they said.
+    // Answers the modal message boxes as a user would, and keeps what they said: each question takes the next
+    // answer given (else the last button, No or Cancel), a message its OK.
     public sealed class Answers : IDisposable
     {
         public readonly List<string> Seen = new List<string>();
@@ -194,7 +195,7 @@ namespace FentaTec.Tests
                         continue;
                     }
                     Seen.Add(box.Text + ": " + text.Text);
-                    DialogResult answer = _answers.Count > 0 ? _answers.Dequeue() : buttons.Last().DialogResult;
+                    DialogResult answer = buttons.Count > 1 && _answers.Count > 0 ? _answers.Dequeue() : buttons.Last().DialogResult;
                     buttons.Single(b => b.DialogResult == answer).PerformClick();
                 }
             };
