@@ -39,6 +39,16 @@ start_font_server() {
     fi
 }
 
+# Mono hands a program that another one starts (\Windows\EvdaBex.exe U, then FentaTec.exe) a backslash path that
+# it can't probe beside, so the program's folder goes on MONO_PATH for its Stubs.dll.
+start_device() {
+    build 001_FentaTec/FentaTec.csproj
+    lay_out_device
+    start_font_server
+    start_display
+    export MONO_PATH="/Program Files/FentaTec"
+}
+
 start_display() {
     if [ -z "$DISPLAY" ]; then
         export DISPLAY=:97
@@ -64,18 +74,12 @@ case "$1" in
         ;;
     start)
         install_missing
-        build 001_FentaTec/FentaTec.csproj
-        lay_out_device
-        start_font_server
-        start_display
+        start_device
         exec mono "/Program Files/FentaTec/FentaTec.exe"
         ;;
     evdabex)
         install_missing
-        build 001_FentaTec/FentaTec.csproj
-        lay_out_device
-        start_font_server
-        start_display
+        start_device
         updater=/Windows/EvdaBex.exe
         [ -f "$updater" ] || updater="/Program Files/FentaTec/EvdaBex.exe"
         shift

@@ -107,6 +107,7 @@ namespace FentaTec.Tests
         public void FontSettingsAreSavedToTheRegistry()
         {
             Settings(FontServer.Down, "SoftResetMethod", "0");
+            Registry.LocalMachine.DeleteSubKeyTree("ControlPanel\\Stylus\\192DPI", false);
             Form main = OpenMain();
             Open(main, "Параметры Шрифтов");
             Assert.Equal(2, Item<SensePanelComboItem>(main, "Способ перезагрузки").SelectedIndex);

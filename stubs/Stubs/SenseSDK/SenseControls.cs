@@ -108,6 +108,13 @@ namespace StedySoft.SenseSDK.DrawingCE.SenseAPIs
             BackColor = Color.FromArgb(30, 30, 30);
         }
 
+        // Covers the screen, as on the device, also where no window manager maximizes it.
+        protected override void OnLoad(System.EventArgs e)
+        {
+            base.OnLoad(e);
+            Bounds = Screen.PrimaryScreen.Bounds;
+        }
+
         protected override void OnPaint(PaintEventArgs e)
         {
             base.OnPaint(e);
