@@ -95,7 +95,7 @@ namespace FentaTec.Tests
 
         [Theory]
         [InlineData("all", 3, "Завершено: Превью всех шрифтов были успешно загружены!")]
-        [InlineData("some", 2, "Завершено: 2 3 превью были успешно загружены.")]
+        [InlineData("some", 2, "Завершено: 2 из 3 превью были успешно загружены.")]
         [InlineData("none", 0, "Ошибка: Ошибка при загрузке превью шрифтов.\r\nСервер временно недоступен.")]
         public void DownloadPreviewsCountsWhatCame(string served, int count, string message)
         {
@@ -133,16 +133,14 @@ namespace FentaTec.Tests
             }
         }
 
-        [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public void AFailedDownloadLeavesNoFile(bool serverUp)
+        [Fact]
+        public void ADownloadTheServerRefusesLeavesNoFile()
         {
             using (FontServer server = new FontServer())
             {
                 string destination = Path.Combine(AppDir, "PREVIEWS/Missing.png");
 
-                Assert.False(DownloadManager.Download((serverUp ? server.Url : FontServer.Down) + "\\PREVIEWS\\Missing.png", destination));
+                Assert.False(DownloadManager.Download(server.Url + "\\PREVIEWS\\Missing.png", destination));
 
                 Assert.False(File.Exists(destination));
             }

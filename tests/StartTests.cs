@@ -66,11 +66,11 @@ namespace FentaTec.Tests
         }
 
         [Theory]
-        [InlineData("0", false, new[] { DialogResult.Yes }, "Ошибка библиотеки")]
-        [InlineData("0", true, new DialogResult[0], "")]
-        [InlineData("1", true, new[] { DialogResult.Yes }, "Обновление | Обновление успешно")]
-        [InlineData("2", true, new DialogResult[0], "Обновление успешно")]
-        public void StartChecksTheLibraryByTheUpdateMethod(string method, bool libraryThere, DialogResult[] answers, string captions)
+        [InlineData("0", false, new[] { DialogResult.Yes }, "Ошибка библиотеки", true)]
+        [InlineData("0", true, new DialogResult[0], "", false)]
+        [InlineData("1", true, new[] { DialogResult.Yes }, "Обновление | Обновление успешно", true)]
+        [InlineData("2", true, new DialogResult[0], "Обновление успешно", true)]
+        public void StartChecksTheLibraryByTheUpdateMethod(string method, bool libraryThere, DialogResult[] answers, string captions, bool updated)
         {
             using (FontServer server = new FontServer())
             using (Answers boxes = new Answers(answers))
@@ -85,7 +85,7 @@ namespace FentaTec.Tests
                 OpenMain();
 
                 Assert.Equal(captions, boxes.Captions);
-                Assert.Equal(answers.Length > 0 || method == "2", File.ReadAllText(data).Contains("Page Serif"));
+                Assert.Equal(updated, File.ReadAllText(data).Contains("Page Serif"));
             }
         }
 

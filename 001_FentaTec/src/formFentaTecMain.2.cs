@@ -1535,7 +1535,7 @@ namespace FentaTec
 			}
 			else if (!dlCompletedStatus)
 			{
-				messageToDisplay = successCounter +" " + counter +" превью были успешно загружены.";
+				messageToDisplay = successCounter +" из " + counter +" превью были успешно загружены.";
 				SenseMessageBox.Show(messageToDisplay, "Завершено");
 			}
 			else if (dlCompletedStatus == true)
