@@ -51,7 +51,7 @@ namespace FentaTec.Tests
                 File.Delete("/FentaTec.CAB");
                 File.Delete("/tmp/evdabex-started");
                 File.WriteAllText("/Windows/EvdaBex.exe", "#!/bin/sh\necho \"$@\" > /tmp/evdabex-started\n");
-                Process("chmod", "+x /Windows/EvdaBex.exe");
+                Run("chmod", "+x /Windows/EvdaBex.exe");
                 Settings(server.Url, "CurrentWMFont", "Nordic Sans", "CurrentSFont", "Nordic Sans");
                 Form main = OpenMain();
 
@@ -66,11 +66,6 @@ namespace FentaTec.Tests
                 Assert.False(main.Visible);
                 File.Delete("/Windows/EvdaBex.exe");
             }
-        }
-
-        private static void Process(string file, string arguments)
-        {
-            System.Diagnostics.Process.Start(file, arguments).WaitForExit();
         }
 
         [Fact]

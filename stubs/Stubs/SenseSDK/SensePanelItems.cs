@@ -38,22 +38,6 @@ namespace StedySoft.SenseSDK
                 Update();
             }
         }
-
-        protected void DrawLines(Graphics g, string first, string second, string mark)
-        {
-            int right = Width - (mark == null ? 6 : 30);
-            using (Font bold = new Font(Font, FontStyle.Bold))
-            using (Brush gray = new SolidBrush(Color.DimGray))
-            {
-                g.DrawString(first, bold, Brushes.Black, new RectangleF(6, 3, right - 6, 18));
-                g.DrawString(second, Font, gray, new RectangleF(6, 21, right - 6, Height - 22));
-            }
-            if (mark != null)
-            {
-                g.DrawString(mark, Font, Brushes.Black, Width - 26, (Height - Font.Height) / 2);
-            }
-            g.DrawLine(Pens.LightGray, 0, Height - 1, Width, Height - 1);
-        }
     }
 
     public abstract class SensePanelTextItem : SensePanelBaseItem
@@ -84,7 +68,19 @@ namespace StedySoft.SenseSDK
 
         protected override void OnPaint(PaintEventArgs e)
         {
-            DrawLines(e.Graphics, PrimaryText, SecondaryText, Mark);
+            Graphics g = e.Graphics;
+            int right = Width - (Mark == null ? 6 : 30);
+            using (Font bold = new Font(Font, FontStyle.Bold))
+            using (Brush gray = new SolidBrush(Color.DimGray))
+            {
+                g.DrawString(PrimaryText, bold, Brushes.Black, new RectangleF(6, 3, right - 6, 18));
+                g.DrawString(SecondaryText, Font, gray, new RectangleF(6, 21, right - 6, Height - 22));
+            }
+            if (Mark != null)
+            {
+                g.DrawString(Mark, Font, Brushes.Black, Width - 26, (Height - Font.Height) / 2);
+            }
+            g.DrawLine(Pens.LightGray, 0, Height - 1, Width, Height - 1);
         }
     }
 
