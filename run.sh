@@ -60,7 +60,6 @@ start_display() {
 case "$1" in
     test)
         install_missing
-        build 001_FentaTec/FentaTec.csproj
         build tests/FentaTec.Tests.csproj
         lay_out_device
         start_display
