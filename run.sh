@@ -40,13 +40,16 @@ start_font_server() {
 }
 
 # Mono hands a program that another one starts (\Windows\EvdaBex.exe U, then FentaTec.exe) a backslash path that
-# it can't probe beside, so the program's folder goes on MONO_PATH for its Stubs.dll.
+# it can't probe beside, so the program's folder goes on MONO_PATH for its Stubs.dll. It also takes that path as
+# relative to the working folder, so the programs run from the device's root, where \Program Files\FentaTec is
+# /Program Files/FentaTec with DATA.xml, FONTS and PREVIEWS.
 start_device() {
     build 001_FentaTec/FentaTec.csproj
     lay_out_device
     start_font_server
     start_display
     export MONO_PATH="/Program Files/FentaTec"
+    cd /
 }
 
 start_display() {
