@@ -8,13 +8,19 @@ namespace FentaTec.Tests
 {
     public class ApplyTests : TestDevice
     {
-        // Chooses the font for WM and Sense together in the main window and opens the apply form with it.
-        private static Form OpenApplyForm(string font)
+        // Chooses the font for WM and Sense together in the main window, or with a Sense font the two apart,
+        // and opens the apply form with it.
+        private static Form OpenApplyForm(string font, string senseFont = null)
         {
             Form main = OpenMain();
-            Open(main, "Шрифт WM/Sense");
-            Tap(Item<SensePanelRadioItem>(main, font));
-            Menu(main, "Применить");
+            string[][] choices = senseFont == null ? new[] { new[] { "Шрифт WM/Sense", font } }
+                : new[] { new[] { "Шрифт WM", font }, new[] { "Шрифт Sense", senseFont } };
+            foreach (string[] choice in choices)
+            {
+                Open(main, choice[0]);
+                Tap(Item<SensePanelRadioItem>(main, choice[1]));
+                Menu(main, "Применить");
+            }
             Tap(Item<SensePanelButtonItem>(main, "Применить выбранный шрифт(ы)"));
             return Application.OpenForms.OfType<ApplyFontsForm>().Single();
         }
@@ -77,8 +83,10 @@ namespace FentaTec.Tests
             }
         }
 
-        [Fact]
-        public void FontFilesOutsideTheFontFolderAreNeverAppliedAndTheDefaultsAreForced()
+        [Theory]
+        [InlineData("Book Serif", "шрифты для WM и Sense", Default)]
+        [InlineData("Nordic Sans", "шрифт для Sense", "Nordic Sans")]
+        public void FontFilesOutsideTheFontFolderAreNeverAppliedAndTheDefaultsAreForced(string wmFont, string failed, string wmFontAfter)
         {
             using (FontServer server = new FontServer())
             using (Answers boxes = new Answers())
@@ -90,14 +98,33 @@ namespace FentaTec.Tests
                     File.Copy(file, Path.Combine(server.Root, Path.GetFileName(file)));
                 }
                 File.Delete("/KDF-DF.cab");
-                Settings(server.Url);
-                Form apply = OpenApplyForm("Book Serif");
+                Settings(server.Url, "ApplicationMethod", "0");
+                Form apply = OpenApplyForm(wmFont, "Book Serif");
 
                 StartButton(apply).PerformClick();
 
-                Assert.Equal(new[] { "Ошибка: Ошибка при попытке применить шрифты для WM и Sense.\r\nПожалуйста, повторите попытку." }, boxes.Seen);
+                Assert.Equal(new[] { "Ошибка: Ошибка при попытке применить " + failed + ".\r\nПожалуйста, повторите попытку." }, boxes.Seen);
                 Assert.True(File.Exists("/KDF-DF.cab"));
-                Assert.True(WindowsFontIs("tahoma.ttf", "stand-in system font tahoma.ttf\n"));
+                Assert.True(WindowsFontIs("HelveticaNeueOTS.ttf", "stand-in system font HelveticaNeueOTS.ttf\n"));
+                Assert.Equal(wmFontAfter, Setting("CurrentWMFont"));
+                Assert.Equal(Default, Setting("CurrentSFont"));
+                Assert.True(StartButton(apply).Enabled);
+                Assert.NotEqual("Перезагрузка", StartButton(apply).Text);
+            }
+        }
+
+        [Fact]
+        public void ApplyingTheDefaultOverAFontRestoresTheSystemFonts()
+        {
+            using (Answers boxes = new Answers())
+            {
+                Settings(FontServer.Down, "CurrentWMFont", "Nordic Sans", "CurrentSFont", "Nordic Sans");
+                Form apply = OpenApplyForm(Default);
+
+                StartButton(apply).PerformClick();
+
+                Assert.Equal("Успешно", boxes.Captions);
+                Assert.True(WindowsFonts.All(font => !File.Exists("/Windows/" + font) && File.Exists("/Windows/" + font + ".bak")));
                 Assert.Equal(Default, Setting("CurrentWMFont"));
             }
         }
@@ -155,6 +182,14 @@ namespace FentaTec.Tests
             }
 
             Assert.Equal("soft reset\nexit 0", Run("mono", Path.Combine(AppDir, "FentaTec.Tests.exe") + " softreset"));
+        }
+
+        [Fact]
+        public void ACancelledTimedResetCountsTheFullFiveSecondsTheNextTime()
+        {
+            Settings(FontServer.Down, "SoftResetMethod", "2", "CurrentWMFont", "Nordic Sans", "CurrentSFont", "Nordic Sans");
+
+            Assert.Equal("exit 0", Run("mono", Path.Combine(AppDir, "FentaTec.Tests.exe") + " restoretwice"));
         }
     }
 }

@@ -70,7 +70,8 @@ namespace FentaTec.Tests
         [InlineData("0", true, new DialogResult[0], "", false)]
         [InlineData("1", true, new[] { DialogResult.Yes }, "Обновление | Обновление успешно", true)]
         [InlineData("2", true, new DialogResult[0], "Обновление успешно", true)]
-        public void StartChecksTheLibraryByTheUpdateMethod(string method, bool libraryThere, DialogResult[] answers, string captions, bool updated)
+        [InlineData("0", false, new[] { DialogResult.Yes, DialogResult.Yes }, "Ошибка библиотеки | Ошибка библиотеки", false, false)]
+        public void StartChecksTheLibraryByTheUpdateMethod(string method, bool libraryThere, DialogResult[] answers, string captions, bool updated, bool serverUp = true)
         {
             using (FontServer server = new FontServer())
             using (Answers boxes = new Answers(answers))
@@ -80,12 +81,12 @@ namespace FentaTec.Tests
                 {
                     File.Delete(data);
                 }
-                Settings(server.Url, "LibraryUpdateMethod", method);
+                Settings(serverUp ? server.Url : FontServer.Down, "LibraryUpdateMethod", method);
 
-                OpenMain();
+                Open(OpenMain(), "Шрифт WM/Sense");
 
                 Assert.Equal(captions, boxes.Captions);
-                Assert.Equal(updated, File.ReadAllText(data).Contains("Page Serif"));
+                Assert.Equal(updated, File.Exists(data) && File.ReadAllText(data).Contains("Page Serif"));
             }
         }
 

@@ -174,10 +174,12 @@ namespace FentaTec.Tests
     }
 
     // Answers the modal message boxes as a user would, and keeps what they said: each question takes the next
-    // answer given (else the last button, No or Cancel), a message its OK.
+    // answer given (else the last button, No or Cancel), a message its OK, once it has been open After milliseconds.
     public sealed class Answers : IDisposable
     {
         public readonly List<string> Seen = new List<string>();
+        public int After;
+        private readonly Dictionary<Form, DateTime> _opened = new Dictionary<Form, DateTime>();
         private readonly Queue<DialogResult> _answers;
         private readonly System.Windows.Forms.Timer _timer = new System.Windows.Forms.Timer { Interval = 100 };
 
@@ -190,7 +192,11 @@ namespace FentaTec.Tests
                 {
                     List<Button> buttons = box.Controls.Cast<Control>().SelectMany(c => c.Controls.OfType<Button>()).ToList();
                     Label text = box.Controls.OfType<Label>().FirstOrDefault();
-                    if (text == null || buttons.Count == 0)
+                    if (!_opened.ContainsKey(box))
+                    {
+                        _opened[box] = DateTime.Now;
+                    }
+                    if (text == null || buttons.Count == 0 || DateTime.Now < _opened[box].AddMilliseconds(After))
                     {
                         continue;
                     }

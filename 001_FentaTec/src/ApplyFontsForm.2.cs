@@ -219,7 +219,7 @@ namespace FentaTec
             this.slcApplyFontsListCtrl.AddItem(this.sptItmDownload);
 
             this.sptItmApplication.ButtonAnimation = true;
-            this.sptItmDownload.ProcessEntireButton = true;
+            this.sptItmApplication.ProcessEntireButton = true;
             this.sptItmApplication.Enabled = false;
             this.sptItmApplication.Text = "Применение выбранного";
             this.slcApplyFontsListCtrl.AddItem(this.sptItmApplication);
@@ -275,9 +275,9 @@ namespace FentaTec
         private void UpdateProgress(long BytesRead, long TotalBytes)
         {
             // determine 100% of file progress
-            double FileOneHundPercProg = 100 / _totalFiles;
+            double FileOneHundPercProg = 100.0 / _totalFiles;
             // determine current total file count progress
-            double TotalFilesCheckProg = (_filesRead * 100) / _totalFiles;
+            double TotalFilesCheckProg = (_filesRead * 100.0) / _totalFiles;
             // get current file progress
             double CurrentProgress = (BytesRead * 100) / TotalBytes;
             // calculate current progress
@@ -324,17 +324,19 @@ namespace FentaTec
                 if (kdfDF != null)
                 {
                     // write file to local storage
-                    FileStream wstream = File.Create("\\KDF-DF.cab");
-
-                    // Simple structure for writing the data using a buffer
-                    int bytesRead;
-                    byte[] buffer = new byte[1024];
-                    do
+                    using (kdfDF)
+                    using (FileStream wstream = File.Create("\\KDF-DF.cab"))
                     {
-                        bytesRead = kdfDF.Read(buffer, 0, buffer.Length);
-                        wstream.Write(buffer, 0, bytesRead);
-                    } while (bytesRead > 0);
-                    wstream.Close();
+                        // Simple structure for writing the data using a buffer
+                        int bytesRead;
+                        byte[] buffer = new byte[1024];
+                        do
+                        {
+                            bytesRead = kdfDF.Read(buffer, 0, buffer.Length);
+                            wstream.Write(buffer, 0, bytesRead);
+                        } while (bytesRead > 0);
+                        wstream.Close();
+                    }
                 }
             }
 
@@ -436,7 +438,7 @@ namespace FentaTec
                 {
                     if (_wmFontCurrent != "По умолчанию")
                     {
-                        FontManager.RestoreDefaultFont(wmFontFiles);
+                        FontManager.RestoreDefaultFont(XMLManager.GetFontFiles(_directory, "WM"));
                     }
                 }
 
@@ -444,7 +446,7 @@ namespace FentaTec
                 {
                     if (_sFontCurrent != "По умолчанию")
                     {
-                        FontManager.RestoreDefaultFont(sFontFiles);
+                        FontManager.RestoreDefaultFont(XMLManager.GetFontFiles(_directory, "SENSE"));
                     }
                 }
 
@@ -659,6 +661,12 @@ namespace FentaTec
                             }
                         }
 
+                        // one font failed: the ApplyButton stays on, so the user can try again
+                        if (!applySuccess1 || !applySuccess2)
+                        {
+                            return;
+                        }
+
                         // turn the ApplyButton into a reboot button
                         this.sbApply.Text = "Перезагрузка";
                         this.sbApply.Enabled = true;
@@ -689,6 +697,7 @@ namespace FentaTec
                                 if (dlgResult1 == DialogResult.Cancel)
                                 {
                                     tmrSoftReset.Tick -= new EventHandler(tmrSoftReset_Tick);
+                                    tmrSoftReset.Dispose();
                                 }
                                 else
                                 {

@@ -74,7 +74,7 @@ namespace FentaTec
             sptItmDownload.Text = "Download Pending";
             slcApplyFontsListCtrl.AddItem(sptItmDownload);
             sptItmApplication.ButtonAnimation = true;
-            sptItmDownload.ProcessEntireButton = true;
+            sptItmApplication.ProcessEntireButton = true;
             sptItmApplication.Enabled = false;
             sptItmApplication.Text = "Application Pending";
             slcApplyFontsListCtrl.AddItem(sptItmApplication);
@@ -107,8 +107,8 @@ namespace FentaTec
         //This function updates the progress of the download of the fonts
         private void UpdateProgress(long BytesRead, long TotalBytes)
         {
-            double perFileTally = 100 / _totalFiles;
-            double curFileTally = (_filesRead * 100) / _totalFiles;
+            double perFileTally = 100.0 / _totalFiles;
+            double curFileTally = (_filesRead * 100.0) / _totalFiles;
             double curFilePercent = (BytesRead * 100) / TotalBytes;
             double perCentOfComplete = (perFileTally / 100.0) * curFilePercent;
             _percentProgress = Convert.ToInt32(curFileTally + perCentOfComplete);
@@ -139,16 +139,18 @@ namespace FentaTec
                 Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("FentaTec.Resources.KDF-DF.cab");
                 if (stream != null)
                 {
-                    FileStream outputStream;
-                    outputStream = File.Create("\\KDF-DF.cab");
-                    byte[] buffer = new byte[1024];
-                    int bytesRead;
-                    do
+                    using (stream)
+                    using (FileStream outputStream = File.Create("\\KDF-DF.cab"))
                     {
-                        bytesRead = stream.Read(buffer, 0, buffer.Length); outputStream.Write(buffer, 0, bytesRead);
+                        byte[] buffer = new byte[1024];
+                        int bytesRead;
+                        do
+                        {
+                            bytesRead = stream.Read(buffer, 0, buffer.Length); outputStream.Write(buffer, 0, bytesRead);
+                        }
+                        while (bytesRead > 0);
+                        outputStream.Close();
                     }
-                    while (bytesRead > 0);
-                    outputStream.Close();
                 }
             }
             //Force Extract Default Font
@@ -224,11 +226,11 @@ namespace FentaTec
             //Restore To Defaults
             if (!_wmCurrent && _wmFontCurrent != "Default")
             {
-                FontManager.RestoreDefaultFont(wmFileArray);
+                FontManager.RestoreDefaultFont(XMLManager.GetFontFiles(_directory, "WM"));
             }
             if (!_sCurrent && _sFontCurrent != "Default")
             {
-                FontManager.RestoreDefaultFont(sFileArray);
+                FontManager.RestoreDefaultFont(XMLManager.GetFontFiles(_directory, "SENSE"));
             }
             
             //Check For Missing Fonts
@@ -373,6 +375,11 @@ namespace FentaTec
                     RegistryManager.SetKeyValue(_appName, "CurrentSFont", _sFont, RegistryValueKind.String);
                 }
             }
+            //One Font Failed: Keep The Apply Button For A Retry
+            if (!wmCheck || !sCheck)
+            {
+                return;
+            }
             sbApply.Text = "Soft Reset";
             sbApply.Enabled = true;
             String softResetConfig = RegistryManager.GetKeyValue(_appName, "SoftResetMethod");                    
@@ -403,6 +410,7 @@ namespace FentaTec
                     if (messageThreeResult == DialogResult.Cancel)
                     {
                         tmrSoftReset.Tick -= new EventHandler(tmrSoftReset_Tick);
+                        tmrSoftReset.Dispose();
                     }
                     else
                     {

@@ -335,8 +335,11 @@ namespace FentaTec
 						DialogResult dlg = SenseMessageBox.Show(message, "Ошибка библиотеки", SenseMessageBoxButtons.YesNo);
 
 						if (dlg == DialogResult.Yes)
-							FontManager.UpdateLibrary(_directory, _serverAddress);
+							_libraryExists = FontManager.UpdateLibrary(_directory, _serverAddress);
 						else
+							return;
+
+						if (!_libraryExists)
 							return;
 					}
 					
@@ -978,10 +981,14 @@ namespace FentaTec
 				}
 
 				pbxPreview.BackColor = Color.FromArgb(239, 235, 239);
+				Image oldIm = pbxPreview.Image;
 				pbxPreview.Image = picIm;
+				if (oldIm != null)
+					oldIm.Dispose();
 				pbxPreview.Enabled = true;
 				pbxPreview.Visible = true;
 
+				pbxPreview.Click -= new EventHandler(HidePreview);
 				pbxPreview.Click += new EventHandler(HidePreview);
 			}
 			catch
@@ -1048,7 +1055,7 @@ namespace FentaTec
 						DialogResult dlg = SenseMessageBox.Show(message, "Ошибка библиотеки", SenseMessageBoxButtons.YesNo);
 
 						if (dlg == DialogResult.Yes)
-							FontManager.UpdateLibrary(_directory, _serverAddress);
+							_libraryExists = FontManager.UpdateLibrary(_directory, _serverAddress);
 					}
 					break;
 				// If Request, Ask To Update
@@ -1069,7 +1076,7 @@ namespace FentaTec
 							DialogResult dlg = SenseMessageBox.Show(message, "Ошибка библиотеки", SenseMessageBoxButtons.YesNo);
 
 							if (dlg == DialogResult.Yes)
-								FontManager.UpdateLibrary(_directory, _serverAddress);
+								_libraryExists = FontManager.UpdateLibrary(_directory, _serverAddress);
 						}
 					}
 
@@ -1172,6 +1179,7 @@ namespace FentaTec
 				Microsoft.Win32.RegistryKey lm = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(keyPath);
 
 				lm.SetValue("CurFont", x);
+				lm.Close();
 
 				regPath = spcItm.Tag.ToString();
 			}
@@ -1257,6 +1265,10 @@ namespace FentaTec
 
 		private void FontSelected(object Sender, ItemStatus Status)
 		{
+			// only the font turned on is the choice; the one turned off leaves it
+			if (Status == ItemStatus.Off)
+				return;
+
 			SensePanelRadioItem s = Sender as SensePanelRadioItem;
 
 			string value = s.Tag.ToString();
@@ -1417,6 +1429,8 @@ namespace FentaTec
 					if (dlg2 == DialogResult.Cancel)
 					{
 						this.tmrSoftReset.Tick -= new EventHandler(this.tmrSoftReset_Tick);
+						this.tmrSoftReset.Dispose();
+						_tickValue = 0;
 						return;
 					}
 					else if (dlg2 == DialogResult.OK)
@@ -1528,7 +1542,7 @@ namespace FentaTec
 
 			Cursor.Current = Cursors.Default;
 
-			if (successCounter == 0 && fonts.Length > 0)
+			if (successCounter == 0 && !dlCompletedStatus)
 			{
 				messageToDisplay = "Ошибка при загрузке превью шрифтов.\r\nСервер временно недоступен.";
 				SenseMessageBox.Show(messageToDisplay, "Ошибка");

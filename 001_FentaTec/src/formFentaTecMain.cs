@@ -353,7 +353,7 @@ namespace FentaTec
                             "\r\n\r\nWould you like to update the font library now?";
                         DialogResult selection = SenseMessageBox.Show(message, "Library Error", SenseMessageBoxButtons.YesNo);
                         if (selection == DialogResult.Yes)
-                            FontManager.UpdateLibrary(_directory, _serverAddress);
+                            _libraryExists = FontManager.UpdateLibrary(_directory, _serverAddress);
                     }
                     break;
                 case 1:
@@ -372,7 +372,7 @@ namespace FentaTec
                             "\r\n\r\nWould you like to update the font library now?";
                             DialogResult selection = SenseMessageBox.Show(message, "Library Error", SenseMessageBoxButtons.YesNo);
                             if (selection == DialogResult.Yes)
-                                FontManager.UpdateLibrary(_directory, _serverAddress);
+                                _libraryExists = FontManager.UpdateLibrary(_directory, _serverAddress);
                         }
                     }
                     break;
@@ -472,6 +472,7 @@ namespace FentaTec
                 int setValue = int.Parse(Value.ToString());
                 RegistryKey regKey = Registry.LocalMachine.CreateSubKey(path);
                 regKey.SetValue("CurFont", setValue);
+                regKey.Close();
                 key = spcItm.Tag.ToString();
             }
             else if (spcItm.Tag.ToString() == "LibraryUpdateMethod")
@@ -558,6 +559,10 @@ namespace FentaTec
         
         private void FontSelected(object Sender, ItemStatus Status)
         {
+            // Only the font turned on is the choice; the one turned off leaves it
+            if (Status == ItemStatus.Off)
+                return;
+
             SensePanelRadioItem sprItm = Sender as SensePanelRadioItem;
 
             string font = sprItm.Tag.ToString();
@@ -701,6 +706,8 @@ namespace FentaTec
                     if (selection2a == DialogResult.Cancel)
                     {
                         tmrSoftReset.Tick -= new System.EventHandler(tmrSoftReset_Tick);
+                        tmrSoftReset.Dispose();
+                        _tickValue = 0;
                         break;
                     }
                     else if (selection2a == DialogResult.OK)
@@ -790,7 +797,7 @@ namespace FentaTec
             }
             Cursor.Current = Cursors.Default;
 
-            if (downloaded == 0 && fonts.Length > 0)
+            if (downloaded == 0 && !success)
             {
                 message = "An error occurred while downloading the font previews." +
                     "\r\nThe server may be temporarily unavailable.";
@@ -895,8 +902,10 @@ namespace FentaTec
                             "\r\n\r\nWould you like to update the font library now?";
                         DialogResult selection = SenseMessageBox.Show(message, "Library Error", SenseMessageBoxButtons.YesNo);
                         if (selection == DialogResult.Yes)
-                            FontManager.UpdateLibrary(_directory, _serverAddress);
+                            _libraryExists = FontManager.UpdateLibrary(_directory, _serverAddress);
                         else
+                            break;
+                        if (!_libraryExists)
                             break;
                     }
                     #endregion
@@ -1395,9 +1404,13 @@ namespace FentaTec
                 else
                     pbxPreview.SizeMode = PictureBoxSizeMode.CenterImage;
                 pbxPreview.BackColor = Color.FromArgb(239, 235, 239);
+                Image oldImage = pbxPreview.Image;
                 pbxPreview.Image = image;
+                if (oldImage != null)
+                    oldImage.Dispose();
                 pbxPreview.Enabled = true;
                 pbxPreview.Visible = true;
+                pbxPreview.Click -= new EventHandler(HidePreview);
                 pbxPreview.Click += new EventHandler(HidePreview);
             }
             catch

@@ -42,6 +42,7 @@ namespace Loader
                 {
                     has_resource_table.Add(rs_enum.Key, null);
                 }
+                rs.Close();
                 
                 if (has_resource_table.Count == 0)
                     return;
