@@ -20,10 +20,11 @@ namespace FentaTec.Tests
             else if (args.Length == 1 && args[0] == "restoretwice")
             {
                 Form main = TestDevice.OpenMain();
+                Control restore = TestDevice.Item<StedySoft.SenseSDK.SensePanelButtonItem>(main, "Восстановить шрифты по умолчанию");
                 using (new Answers { After = 3500 })
                 {
-                    TestDevice.Tap(TestDevice.Item<StedySoft.SenseSDK.SensePanelButtonItem>(main, "Восстановить шрифты по умолчанию"));
-                    TestDevice.Tap(TestDevice.Item<StedySoft.SenseSDK.SensePanelButtonItem>(main, "Восстановить шрифты по умолчанию"));
+                    TestDevice.Tap(restore);
+                    TestDevice.Tap(restore);
                 }
             }
         }
