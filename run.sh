@@ -6,8 +6,8 @@
 set -e
 cd "$(dirname "$0")"
 here=$(pwd)
-build="$here/001_FentaTec/bin/Debug/net48"
-port=$(sed -n 's#.*<SERVER>http://127.0.0.1:\([0-9]*\)</SERVER>.*#\1#p' 001_FentaTec/data/DATA.xml)
+build="$here/FentaTec/bin/Debug/net48"
+port=$(sed -n 's#.*<SERVER>http://127.0.0.1:\([0-9]*\)</SERVER>.*#\1#p' FentaTec/data/DATA.xml)
 export MONO_IOMAP=all
 export PATH="$here/stubs/bin:$PATH"
 
@@ -27,7 +27,7 @@ lay_out_device() {
     mkdir -p "/Program Files/FentaTec" /Windows
     cp -ru "$build/." "/Program Files/FentaTec/"
     cp stubs/bin/wceload.exe /Windows/wceload.exe
-    for font in $(sed -n 's#.*<FILE id="[^"]*">\(.*\)</FILE>.*#\1#p' 001_FentaTec/data/DATA.xml); do
+    for font in $(sed -n 's#.*<FILE id="[^"]*">\(.*\)</FILE>.*#\1#p' FentaTec/data/DATA.xml); do
         [ -f "/Windows/$font" ] || echo "stand-in system font $font" > "/Windows/$font"
     done
 }
@@ -44,7 +44,7 @@ start_font_server() {
 # relative to the working folder, so the programs run from the device's root, where \Program Files\FentaTec is
 # /Program Files/FentaTec with DATA.xml, FONTS and PREVIEWS.
 start_device() {
-    build 001_FentaTec/FentaTec.csproj
+    build FentaTec/FentaTec.csproj
     lay_out_device
     start_font_server
     start_display

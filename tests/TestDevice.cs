@@ -29,7 +29,7 @@ namespace FentaTec.Tests
         protected TestDevice()
         {
             Registry.CurrentUser.DeleteSubKeyTree("Software\\FentaTec", false);
-            File.Copy(Path.Combine(RepoDir, "001_FentaTec/data/DATA.xml"), Path.Combine(AppDir, "DATA.xml"), true);
+            File.Copy(Path.Combine(RepoDir, "FentaTec/data/DATA.xml"), Path.Combine(AppDir, "DATA.xml"), true);
             foreach (string folder in new[] { "FONTS", "PREVIEWS" })
             {
                 string path = Path.Combine(AppDir, folder);
