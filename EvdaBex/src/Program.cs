@@ -8,13 +8,12 @@ namespace EvdaBex
             {
                 return;
             }
-            string str = args[0];
-            if (str == "U")
+            if (args[0] == "U")
             {
-                System.Diagnostics.Process pro = System.Diagnostics.Process.Start("\\Windows\\wceload.exe", "\\FentaTec.CAB");
-                pro.WaitForExit();
-                System.Diagnostics.Process pro1 = System.Diagnostics.Process.Start("\\Program Files\\FentaTec\\FentaTec.exe", "");
-                pro1.WaitForExit();
+                System.Diagnostics.Process install = System.Diagnostics.Process.Start("\\Windows\\wceload.exe", "\\FentaTec.CAB");
+                install.WaitForExit();
+                System.Diagnostics.Process fentaTec = System.Diagnostics.Process.Start("\\Program Files\\FentaTec\\FentaTec.exe", "");
+                fentaTec.WaitForExit();
             }
         }
     }
