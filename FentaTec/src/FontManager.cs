@@ -133,8 +133,7 @@ namespace FentaTec
         {
             String serverURL = serverAddress + "\\DATA.xml";
             String destination = directory + "\\DATA.xml";
-            bool result = KLIPTIKDEV.DownloadManager.Download(serverURL, destination);
-            return result;
+            return KLIPTIKDEV.DownloadManager.Download(serverURL, destination);
         }
 
         public static Boolean ClearLocalLibrary(String directory)
@@ -158,8 +157,8 @@ namespace FentaTec
         public static Boolean ClearLocalPreviews(String directory)
         {
             bool result = true;
-            String[] fontArray = Directory.GetFiles(directory + "\\PREVIEWS", "*.png");
-            foreach (String item in fontArray)
+            String[] previewArray = Directory.GetFiles(directory + "\\PREVIEWS", "*.png");
+            foreach (String item in previewArray)
             {
                 try
                 {

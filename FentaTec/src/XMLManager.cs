@@ -188,8 +188,7 @@ namespace FentaTec
             root = null;
             txtReader.Close();
             reader.Close();
-            String filename = node.InnerText;
-            return filename;
+            return node.InnerText;
         }
 
         public static String GetServerAddress(String directory)
@@ -203,8 +202,7 @@ namespace FentaTec
             root = null;
             txtReader.Close();
             reader.Close();
-            String filename = node.InnerText;
-            return filename;
+            return node.InnerText;
         }
 
         public static String[] GetFAQQuestions(String directory)
@@ -241,9 +239,9 @@ namespace FentaTec
             XmlNodeList questions = node.SelectNodes("QUESTION");
             foreach (XmlNode question in questions)
             {
-                XmlNode quest = question.SelectSingleNode("A");
-                String questText = quest.InnerText;
-                strings.Add(questText);
+                XmlNode answer = question.SelectSingleNode("A");
+                String answerText = answer.InnerText;
+                strings.Add(answerText);
             }
             root = null;
             txtReader.Close();
