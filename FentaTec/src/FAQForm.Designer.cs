@@ -104,7 +104,7 @@ namespace FentaTec
             // mnuClose
             // 
             this.mnuClose.Text = "Закрыть";
-            this.mnuClose.Click += new System.EventHandler( this.Close );
+            this.mnuClose.Click += new System.EventHandler( this.mnuClose_Click );
             // 
             // FAQForm
             // 

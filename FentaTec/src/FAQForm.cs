@@ -55,9 +55,9 @@ namespace FentaTec
 
                     n *= 0.167;
 
-                    double heigth = panelItem.Height * (n + 1);
+                    double height = panelItem.Height * (n + 1);
 
-                    panelItem.Height = Convert.ToInt32(heigth);
+                    panelItem.Height = Convert.ToInt32(height);
                 }
             }
 
@@ -117,7 +117,7 @@ namespace FentaTec
             SenseAboutBox.Show();
         }
 
-        private void Close( object sender, EventArgs e )
+        private void mnuClose_Click( object sender, EventArgs e )
         {
             this.Close();
             this.Dispose();
@@ -174,8 +174,8 @@ namespace FentaTec
                 //Иконка
                 IImage iconItem = FAQForm.GetIImageFromResource( "KDFIcon" );
                 System.Drawing.Size iconImageSize = SenseImage.GetIImageSize( iconItem );
-                int iconLeft = (int)Math.Round( (double)( width / 3d - iconImageSize.Width ) );
-                int iconTop = (int)Math.Round( (double)( ( bounds / 2d ) - ( iconImageSize.Height / 2d ) ) );
+                int iconLeft = (int)Math.Round( width / 3d - iconImageSize.Width );
+                int iconTop = (int)Math.Round( ( bounds / 2d ) - ( iconImageSize.Height / 2d ) );
 
                 //Рисуем иконку
                 g.DrawImageAlphaChannel( iconItem, new System.Drawing.Rectangle( iconLeft, iconTop, iconImageSize.Width, iconImageSize.Height ) );
