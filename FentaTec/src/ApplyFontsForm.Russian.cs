@@ -185,17 +185,17 @@ namespace FentaTec
         /// </summary>
         private void UpdateUI()
         {
-            string applied1 = "Статус: Выбранный";
-            string applied2 = "Статус: Выбранный";
+            string wmStatus = "Статус: Выбранный";
+            string sStatus = "Статус: Выбранный";
 
             if (_wmFontCurrent == _wmFont)
             {
-                applied1 = "Статус: Текущий";
+                wmStatus = "Статус: Текущий";
                 _wmCurrent = true;
             }
             if (_sFontCurrent == _sFont)
             {
-                applied2 = "Статус: Текущий";
+                sStatus = "Статус: Текущий";
                 _sCurrent = true;
             }
 
@@ -203,12 +203,12 @@ namespace FentaTec
 
             this.slcApplyFontsListCtrl.AddItem(new SensePanelDividerItem("spdItmWMFont", "Шрифт WM"));
             this.spItmWMFont.PrimaryText = _wmFont;
-            this.spItmWMFont.SecondaryText = applied1;
+            this.spItmWMFont.SecondaryText = wmStatus;
             this.slcApplyFontsListCtrl.AddItem(this.spItmWMFont);
 
             this.slcApplyFontsListCtrl.AddItem(new SensePanelDividerItem("spdItmSFont", "Шрифт Sense"));
             this.spItmSFont.PrimaryText = _sFont;
-            this.spItmSFont.SecondaryText = applied2;
+            this.spItmSFont.SecondaryText = sStatus;
             this.slcApplyFontsListCtrl.AddItem(this.spItmSFont);
 
             this.slcApplyFontsListCtrl.AddItem(new SensePanelDividerItem("spdItmProgress", "Прогресс выполнения"));
@@ -275,15 +275,15 @@ namespace FentaTec
         private void UpdateProgress(long BytesRead, long TotalBytes)
         {
             // determine 100% of file progress
-            double FileOneHundPercProg = 100.0 / _totalFiles;
+            double fileShare = 100.0 / _totalFiles;
             // determine current total file count progress
-            double TotalFilesCheckProg = (_filesRead * 100.0) / _totalFiles;
+            double filesReadProgress = (_filesRead * 100.0) / _totalFiles;
             // get current file progress
-            double CurrentProgress = (BytesRead * 100) / TotalBytes;
+            double currentFileProgress = (BytesRead * 100) / TotalBytes;
             // calculate current progress
-            double TotalCurrentProgress = (FileOneHundPercProg / 100) * CurrentProgress;
+            double currentFileShare = (fileShare / 100) * currentFileProgress;
 
-            _percentProgress = Convert.ToInt32(TotalFilesCheckProg + TotalCurrentProgress);
+            _percentProgress = Convert.ToInt32(filesReadProgress + currentFileShare);
 
             this.sptItmDownload.AnimateValueTo(_percentProgress);
             if (BytesRead > 0)
@@ -299,7 +299,7 @@ namespace FentaTec
         /// <param name="TotalFiles">The total files.</param>
         private void UpdateApplicationProgress(int FilesApplied, int TotalFiles)
         {
-            int percent = Convert.ToInt32((FilesApplied * 100) / TotalFiles);
+            int percent = (FilesApplied * 100) / TotalFiles;
             this.sptItmApplication.AnimateValueTo(percent);
         }
 
@@ -543,8 +543,8 @@ namespace FentaTec
                 else
                 {
                     // assume both applications will be successful initially,
-                    bool applySuccess1 = true;
-                    bool applySuccess2 = true;
+                    bool wmApplySuccess = true;
+                    bool sApplySuccess = true;
 
                     this.sptItmApplication.Text = "Начало применения";
 
@@ -556,7 +556,7 @@ namespace FentaTec
 
                             this.spItmWMFont.SecondaryText = "Статус: Выполняется";
                             this.sptItmApplication.Text = "Применение шрифта WM - Пожалуйста подождите";
-                            applySuccess1 = FontManager.ApplyFont(_directory, wmSeriesID, wmFontFileIDs, wmFontFiles, new FontManager.UpdateProgressCallback(UpdateApplicationProgress));
+                            wmApplySuccess = FontManager.ApplyFont(_directory, wmSeriesID, wmFontFileIDs, wmFontFiles, new FontManager.UpdateProgressCallback(UpdateApplicationProgress));
                         }
                     }
 
@@ -567,12 +567,12 @@ namespace FentaTec
                         {
                             this.spItmSFont.SecondaryText = "Статус: Выполняется";
                             this.sptItmApplication.Text = "Применение шрифта Sense - Пожалуйста подождите";
-                            applySuccess2 = FontManager.ApplyFont(_directory, sSeriesID, sFontFileIDs, sFontFiles, new FontManager.UpdateProgressCallback(UpdateApplicationProgress));
+                            sApplySuccess = FontManager.ApplyFont(_directory, sSeriesID, sFontFileIDs, sFontFiles, new FontManager.UpdateProgressCallback(UpdateApplicationProgress));
                         }
                     }
 
                     // if either application failed
-                    if (!applySuccess1 || !applySuccess2)
+                    if (!wmApplySuccess || !sApplySuccess)
                     {
                         this.sptItmApplication.Text = "Ошибка - попытка решить";
                         Cursor.Current = Cursors.WaitCursor;
@@ -581,14 +581,14 @@ namespace FentaTec
 
                         //try again
                         this.sptItmApplication.Text = "Применение шрифта WM - Пожалуйста подождите";
-                        applySuccess1 = FontManager.ApplyFont(_directory, wmSeriesID, wmFontFileIDs, wmFontFiles, new FontManager.UpdateProgressCallback(UpdateApplicationProgress));
+                        wmApplySuccess = FontManager.ApplyFont(_directory, wmSeriesID, wmFontFileIDs, wmFontFiles, new FontManager.UpdateProgressCallback(UpdateApplicationProgress));
                         this.sptItmApplication.Text = "Применение шрифта Sense - Пожалуйста подождите";
-                        applySuccess2 = FontManager.ApplyFont(_directory, sSeriesID, sFontFileIDs, sFontFiles, new FontManager.UpdateProgressCallback(UpdateApplicationProgress));
+                        sApplySuccess = FontManager.ApplyFont(_directory, sSeriesID, sFontFileIDs, sFontFiles, new FontManager.UpdateProgressCallback(UpdateApplicationProgress));
                     }
 
-                    if (applySuccess1)
+                    if (wmApplySuccess)
                     {
-                        if (applySuccess2)
+                        if (sApplySuccess)
                         {
                             // if applications were both true
                             this.sptItmApplication.Text = "Применение шрифта завершено";
@@ -596,7 +596,7 @@ namespace FentaTec
                     }
                     
                     // if both applications are still false after retry
-                    if (!applySuccess1 && !applySuccess2)
+                    if (!wmApplySuccess && !sApplySuccess)
                     {
                         this.sptItmApplication.Text = "Ошибка применения - Повтор";
 
@@ -610,9 +610,9 @@ namespace FentaTec
                     }
                     else
                     {
-                        if (applySuccess1)
+                        if (wmApplySuccess)
                         {
-                            if (!applySuccess2)
+                            if (!sApplySuccess)
                             {
                                 this.spItmSFont.SecondaryText = "Статус: Ошибка";
                                 this.sptItmApplication.Text = "Sense - ошибка применения - Повтор";
@@ -641,7 +641,7 @@ namespace FentaTec
                         }
 
                         // if either true
-                        if (applySuccess1)
+                        if (wmApplySuccess)
                         {
                             if (!_wmCurrent)
                             {
@@ -651,7 +651,7 @@ namespace FentaTec
                             }
                         }
 
-                        if (applySuccess2)
+                        if (sApplySuccess)
                         {
                             if (!_sCurrent)
                             {
@@ -662,7 +662,7 @@ namespace FentaTec
                         }
 
                         // one font failed: the ApplyButton stays on, so the user can try again
-                        if (!applySuccess1 || !applySuccess2)
+                        if (!wmApplySuccess || !sApplySuccess)
                         {
                             return;
                         }
@@ -693,15 +693,15 @@ namespace FentaTec
                                 tmrSoftReset.Tick += new EventHandler(tmrSoftReset_Tick);
 
                                 string message5 = "Устройство будет перезагружено через 5 секунд.\r\nНажмите \"ОК\" для перезагрузки сейчас.\r\nНажмите \"Отмена\", чтобы отменить перезагрузку.";
-                                DialogResult dlgResult1 = SenseAPIs.SenseMessageBox.Show(message5, "Успешно", SenseMessageBoxButtons.OKCancel);
-                                if (dlgResult1 == DialogResult.Cancel)
+                                DialogResult dlgResult = SenseAPIs.SenseMessageBox.Show(message5, "Успешно", SenseMessageBoxButtons.OKCancel);
+                                if (dlgResult == DialogResult.Cancel)
                                 {
                                     tmrSoftReset.Tick -= new EventHandler(tmrSoftReset_Tick);
                                     tmrSoftReset.Dispose();
                                 }
                                 else
                                 {
-                                    if (dlgResult1 == DialogResult.OK)
+                                    if (dlgResult == DialogResult.OK)
                                     {
                                         PowerManager.SoftReset();
                                     }

@@ -122,7 +122,7 @@ namespace FentaTec
         //This function updates the progress of the application of the fonts
         private void UpdateApplicationProgress(int FilesApplied, int TotalFiles)
         {
-            int percentProgress = Convert.ToInt32((FilesApplied * 100) / TotalFiles);
+            int percentProgress = (FilesApplied * 100) / TotalFiles;
             sptItmApplication.AnimateValueTo(percentProgress);
         }
         
