@@ -162,7 +162,7 @@ namespace FentaTec
 		private void UpdateUI()
 		{
 			// ======================================================================
-			// > Font The Font Library Panel
+			// > Font Library Panel
 			// ======================================================================
 			slcMainListCtrl.BeginUpdate();
 
@@ -298,11 +298,11 @@ namespace FentaTec
 
 
 			// Soft Reset Button
-			SensePanelButtonItem spbItmSofteReset = new SensePanelButtonItem("spbItmSofteReset");
-			spbItmSofteReset.LabelText = "Перезагрузить устройство";
-			spbItmSofteReset.Text = "Перезагрузка";
-			spbItmSofteReset.OnClick += new SensePanelButtonItem.ClickEventHandler(SoftReset);
-			slcMainListCtrl.AddItem(spbItmSofteReset);
+			SensePanelButtonItem spbItmSoftReset = new SensePanelButtonItem("spbItmSoftReset");
+			spbItmSoftReset.LabelText = "Перезагрузить устройство";
+			spbItmSoftReset.Text = "Перезагрузка";
+			spbItmSoftReset.OnClick += new SensePanelButtonItem.ClickEventHandler(SoftReset);
+			slcMainListCtrl.AddItem(spbItmSoftReset);
 
 
 			slcMainListCtrl.EndUpdate();
@@ -343,12 +343,12 @@ namespace FentaTec
 							return;
 					}
 					
-					string itmTagToPass = spmItm.Tag.ToString();
+					string fontTag = spmItm.Tag.ToString();
 
 					// ======================================================================
 					// > Font Category List
 					// ======================================================================
-					if (itmTagToPass.Contains("CATEGORY"))
+					if (fontTag.Contains("CATEGORY"))
 					{
 						sprItmFontArray.Clear();
 
@@ -364,24 +364,21 @@ namespace FentaTec
 						spmItm.Children.Add(new SensePanelDividerItem("spdItmFont", spmItm.PrimaryText + " - " + fonts.Length.ToString() + " шрифт(ов) доступно - нажм. для просмотра"));
 
 
-						string currentFontid = spmItm.Tag.ToString();
-
-
 						SensePanelRadioItem sprItmDefault = new SensePanelRadioItem("sprItmDefault");
 						sprItmDefault.ButtonAnimation = _btnAnimation;
 						sprItmDefault.ProcessEntireButton = _processEntireBtn;
 
 						sprItmDefault.PrimaryText = "По умолчанию";
 						sprItmDefault.Tag = "По умолчанию";
-						if (currentFontid.StartsWith("WMSFONT"))
+						if (fontTag.StartsWith("WMSFONT"))
 						{
 							sprItmDefault.GroupName = "WMSFONT";
 						}
-						else if (currentFontid.StartsWith("WMFONT"))
+						else if (fontTag.StartsWith("WMFONT"))
 						{
 							sprItmDefault.GroupName = "WMFONT";
 						}
-						else if (currentFontid.StartsWith("SFONT"))
+						else if (fontTag.StartsWith("SFONT"))
 						{
 							sprItmDefault.GroupName = "SFONT";
 						}
@@ -404,15 +401,15 @@ namespace FentaTec
 
 							sprItm.PrimaryText = fonts[i];
 							sprItm.Tag = fonts[i];
-							if (currentFontid.StartsWith("WMSFONT"))
+							if (fontTag.StartsWith("WMSFONT"))
 							{
 								sprItm.GroupName = "WMSFONT";
 							}
-							else if (currentFontid.StartsWith("WMFONT"))
+							else if (fontTag.StartsWith("WMFONT"))
 							{
 								sprItm.GroupName = "WMFONT";
 							}
-							else if (currentFontid.StartsWith("SFONT"))
+							else if (fontTag.StartsWith("SFONT"))
 							{
 								sprItm.GroupName = "SFONT";
 							}
@@ -530,14 +527,14 @@ namespace FentaTec
 
 							foreach (string category in fontCategories)
 							{
-								SensePanelMoreItem sprItm = new SensePanelMoreItem();
-								sprItm.ButtonAnimation = _btnAnimation;
-								sprItm.ProcessEntireButton = _processEntireBtn;
+								SensePanelMoreItem spmItmCategory = new SensePanelMoreItem();
+								spmItmCategory.ButtonAnimation = _btnAnimation;
+								spmItmCategory.ProcessEntireButton = _processEntireBtn;
 
-								sprItm.PrimaryText = category;
-								sprItm.Tag = spmItm.Tag.ToString() + "-CATEGORY";
+								spmItmCategory.PrimaryText = category;
+								spmItmCategory.Tag = spmItm.Tag.ToString() + "-CATEGORY";
 
-								spmItm.Children.Add(sprItm);
+								spmItm.Children.Add(spmItmCategory);
 							}
 
 							break;
@@ -588,7 +585,7 @@ namespace FentaTec
 						// ----------------------------------------
 						if (i == 1)
 						{
-							string srSetting = RegistryManager.GetKeyValue(_appName, "SoftResetMethod");
+							string softResetMethod = RegistryManager.GetKeyValue(_appName, "SoftResetMethod");
 
 							spcItm.Name = "spcItmSoftResetMethod";
 							spcItm.Tag = "SoftResetMethod";
@@ -600,7 +597,7 @@ namespace FentaTec
 							
 							spcItm.SelectedIndex = 0;
 
-							switch (srSetting)
+							switch (softResetMethod)
 							{
 								case "0":
 									spcItm.SelectedIndex = 2;
@@ -622,7 +619,7 @@ namespace FentaTec
 						// ----------------------------------------
 						if (i == 2)
 						{
-							string fsSetting = RegistryManager.GetKeyValue(_appName, "TextSize");
+							string textSize = RegistryManager.GetKeyValue(_appName, "TextSize");
 
 							spcItm.Name = "spcItmTextSize";
 							spcItm.Tag = "TextSize";
@@ -636,7 +633,7 @@ namespace FentaTec
 
 							spcItm.SelectedIndex = 0;
 
-							switch (fsSetting)
+							switch (textSize)
 							{
 								case "600":
 									spcItm.SelectedIndex = 0;
@@ -675,7 +672,7 @@ namespace FentaTec
 
 					// Library Update Options
 					// ----------------------------------------
-					string sSetting = RegistryManager.GetKeyValue(_appName, "LibraryUpdateMethod");
+					string updateMethod = RegistryManager.GetKeyValue(_appName, "LibraryUpdateMethod");
 
 					SensePanelComboItem spcItmUpdateMethod = new SensePanelComboItem("spcItmUpdateMethod");
 
@@ -687,7 +684,7 @@ namespace FentaTec
 					spcItmUpdateMethod.Items.Add(new SensePanelComboItem.Item("Вручную", "0"));
 
 					
-					switch (sSetting)
+					switch (updateMethod)
 					{
 						case "0":
 							spcItmUpdateMethod.SelectedIndex = 2;
@@ -721,14 +718,14 @@ namespace FentaTec
 
 					// Store Font Files
 					// ----------------------------------------
-					string sFFSetting = RegistryManager.GetKeyValue(_appName, "StoreFontFiles");
+					string storeFontFiles = RegistryManager.GetKeyValue(_appName, "StoreFontFiles");
 
 					SensePanelCheckboxItem spcItmStoreFontFiles = new SensePanelCheckboxItem("spcItmStoreFontFiles");
 
 					spcItmStoreFontFiles.PrimaryText = "Сохранять примененные шрифты";
 					spcItmStoreFontFiles.SecondaryText = "Хранить шрифты для использ. в будущем";
 
-					switch (sFFSetting)
+					switch (storeFontFiles)
 					{
 						case "0":
 							spcItmStoreFontFiles.Status = ItemStatus.Off;
@@ -766,14 +763,14 @@ namespace FentaTec
 
 					// Diacritic Filter
 					// ----------------------------------------
-					string diacrFilter = RegistryManager.GetKeyValue(_appName, "DiacriticFilter");
+					string diacriticFilter = RegistryManager.GetKeyValue(_appName, "DiacriticFilter");
 
 					SensePanelCheckboxItem spcItmDiacriticFilter = new SensePanelCheckboxItem("spcItmDiacriticFilter");
 
 					spcItmDiacriticFilter.PrimaryText = "Диакритический фильтр";
 					spcItmDiacriticFilter.SecondaryText = "Только шрифты с диакритическими знаками";
 
-					switch (diacrFilter)
+					switch (diacriticFilter)
 					{
 						case "0":
 							spcItmDiacriticFilter.Status = ItemStatus.Off;
@@ -790,14 +787,14 @@ namespace FentaTec
 
 					// Category Sorting
 					// ----------------------------------------
-					string categoryFilter = RegistryManager.GetKeyValue(_appName, "CategorySort");
+					string categorySort = RegistryManager.GetKeyValue(_appName, "CategorySort");
 
 					SensePanelCheckboxItem spcItmCategorySort = new SensePanelCheckboxItem("spcItmCategorySort");
 
 					spcItmCategorySort.PrimaryText = "Сортировать по категориям";
 					spcItmCategorySort.SecondaryText = "Сортировать шрифты по категориям";
 
-					switch (categoryFilter)
+					switch (categorySort)
 					{
 						case "0":
 							spcItmCategorySort.Status = ItemStatus.Off;
@@ -827,14 +824,14 @@ namespace FentaTec
 					// ----------------------------------------
 					
 					// Preview
-					string pSetting = RegistryManager.GetKeyValue(_appName, "DownloadPreview");
+					string downloadPreview = RegistryManager.GetKeyValue(_appName, "DownloadPreview");
 
 					SensePanelCheckboxItem spcItmPreview = new SensePanelCheckboxItem("spcItmPreview");
 
 					spcItmPreview.PrimaryText = "Автоматическая загрузка превью";
 					spcItmPreview.SecondaryText = "Вкл. автоматическую загрузку превью";
 
-					switch (pSetting)
+					switch (downloadPreview)
 					{
 						case "0":
 							spcItmPreview.Status = ItemStatus.Off;
@@ -843,7 +840,7 @@ namespace FentaTec
 							spcItmPreview.Status = ItemStatus.On;
 							break;
 					}
-					spcItmPreview.OnStatusChanged += new SensePanelCheckboxItem.StatusEventHandler(spcItmP_OnStatusChanged);
+					spcItmPreview.OnStatusChanged += new SensePanelCheckboxItem.StatusEventHandler(spcItmPreview_OnStatusChanged);
 
 					spmItm.Children.Add(spcItmPreview);
 
@@ -938,8 +935,8 @@ namespace FentaTec
 				// Will download the preview file if it does not exist
 				if (!System.IO.File.Exists(_directory + "\\PREVIEWS\\" + font + ".png"))
 				{
-					string dlPrevieware = RegistryManager.GetKeyValue(_appName, "DownloadPreview");
-					if (dlPrevieware == "0")
+					string downloadPreview = RegistryManager.GetKeyValue(_appName, "DownloadPreview");
+					if (downloadPreview == "0")
 					{
 						if (pbxPreview.Enabled)
 						{
@@ -966,8 +963,7 @@ namespace FentaTec
 					Cursor.Current = Cursors.Default;
 				}
 
-				Bitmap picbmp = new Bitmap(System.IO.Path.GetFullPath(_directory + "\\PREVIEWS\\" + font + ".png"));
-				Image picIm = picbmp;
+				Image picIm = new Bitmap(System.IO.Path.GetFullPath(_directory + "\\PREVIEWS\\" + font + ".png"));
 
 				pbxPreview.Height = picIm.Height;
 
@@ -1016,8 +1012,8 @@ namespace FentaTec
 		{
 			_directory = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
 
-			int fRun = int.Parse(RegistryManager.GetKeyValue(_appName, "FirstRun"));
-			if (fRun == 1)
+			int firstRun = int.Parse(RegistryManager.GetKeyValue(_appName, "FirstRun"));
+			if (firstRun == 1)
 			{
 				FontManager.ExtractBaseFonts(_directory);
 			}
@@ -1025,9 +1021,9 @@ namespace FentaTec
 			_serverAddress = RegistryManager.GetKeyValue(_appName, "ServerAddress");
 
 			// Get the font application setting
-			int aSetting;
-			aSetting = int.Parse(RegistryManager.GetKeyValue(_appName, "ApplicationMethod"));
-			switch (aSetting)
+			int applicationMethod;
+			applicationMethod = int.Parse(RegistryManager.GetKeyValue(_appName, "ApplicationMethod"));
+			switch (applicationMethod)
 			{
 				// Apply 'WM/Sense' Individually
 				case 0:
@@ -1041,9 +1037,9 @@ namespace FentaTec
 
 
 			// Get the database update settings
-			int sSetting;
-			sSetting = int.Parse(RegistryManager.GetKeyValue(_appName, "LibraryUpdateMethod"));
-			switch (sSetting)
+			int updateMethod;
+			updateMethod = int.Parse(RegistryManager.GetKeyValue(_appName, "LibraryUpdateMethod"));
+			switch (updateMethod)
 			{
 				// If Manual, Check If Database Exists
 				case 0:
@@ -1132,12 +1128,12 @@ namespace FentaTec
 		{
 			SensePanelComboItem spcItm = Sender as SensePanelComboItem;
 
-			string regPath = "";
+			string regName = "";
 			string regValue = Value.ToString();
 
 			if (spcItm.Tag.ToString() == "ApplicationMethod")
 			{
-				regPath = spcItm.Tag.ToString();
+				regName = spcItm.Tag.ToString();
 
 				if (regValue == "0")
 				{
@@ -1168,32 +1164,32 @@ namespace FentaTec
 			}
 			else if (spcItm.Tag.ToString() == "SoftResetMethod")
 			{
-				regPath = spcItm.Tag.ToString();
+				regName = spcItm.Tag.ToString();
 			}
 			else if (spcItm.Tag.ToString() == "TextSize")
 			{
 				string keyPath = "ControlPanel\\Stylus\\192DPI";
 
-				int x = int.Parse(Value.ToString());
+				int curFont = int.Parse(Value.ToString());
 
-				Microsoft.Win32.RegistryKey lm = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(keyPath);
+				Microsoft.Win32.RegistryKey stylusKey = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(keyPath);
 
-				lm.SetValue("CurFont", x);
-				lm.Close();
+				stylusKey.SetValue("CurFont", curFont);
+				stylusKey.Close();
 
-				regPath = spcItm.Tag.ToString();
+				regName = spcItm.Tag.ToString();
 			}
 			else if (spcItm.Tag.ToString() == "LibraryUpdateMethod")
 			{
-				regPath = spcItm.Tag.ToString();
+				regName = spcItm.Tag.ToString();
 			}
 
-			RegistryManager.SetKeyValue(_appName, regPath, regValue, RegistryValueKind.DWord);
+			RegistryManager.SetKeyValue(_appName, regName, regValue, RegistryValueKind.DWord);
 		}
 
-		private void spcItmP_OnStatusChanged(object Sender, ItemStatus Status)
+		private void spcItmPreview_OnStatusChanged(object Sender, ItemStatus Status)
 		{
-			string regPath = "DownloadPreview";
+			string regName = "DownloadPreview";
 			string regValue = "";
 
 			switch (Status)
@@ -1206,12 +1202,12 @@ namespace FentaTec
 					break;
 			}
 
-			RegistryManager.SetKeyValue(_appName, regPath, regValue, RegistryValueKind.DWord);
+			RegistryManager.SetKeyValue(_appName, regName, regValue, RegistryValueKind.DWord);
 		}
 
 		private void spcItmStoreFontFiles_OnStatusChanged(object Sender, ItemStatus Status)
 		{
-			string regPath = "StoreFontFiles";
+			string regName = "StoreFontFiles";
 			string regValue = "";
 
 			switch (Status)
@@ -1224,12 +1220,12 @@ namespace FentaTec
 					break;
 			}
 
-			RegistryManager.SetKeyValue(_appName, regPath, regValue, RegistryValueKind.DWord);
+			RegistryManager.SetKeyValue(_appName, regName, regValue, RegistryValueKind.DWord);
 		}
 
 		private void spcItmDiacriticFilter_OnStatusChanged(object Sender, ItemStatus Status)
 		{
-			string regPath = "DiacriticFilter";
+			string regName = "DiacriticFilter";
 			string regValue = "";
 
 			switch (Status)
@@ -1242,12 +1238,12 @@ namespace FentaTec
 					break;
 			}
 
-			RegistryManager.SetKeyValue(_appName, regPath, regValue, RegistryValueKind.DWord);
+			RegistryManager.SetKeyValue(_appName, regName, regValue, RegistryValueKind.DWord);
 		}
 
 		private void spcItmCategorySort_OnStatusChanged(object Sender, ItemStatus Status)
 		{
-			string regPath = "CategorySort";
+			string regName = "CategorySort";
 			string regValue = "";
 
 			switch (Status)
@@ -1260,7 +1256,7 @@ namespace FentaTec
 					break;
 			}
 
-			RegistryManager.SetKeyValue(_appName, regPath, regValue, RegistryValueKind.DWord);
+			RegistryManager.SetKeyValue(_appName, regName, regValue, RegistryValueKind.DWord);
 		}
 
 		private void FontSelected(object Sender, ItemStatus Status)
@@ -1269,10 +1265,10 @@ namespace FentaTec
 			if (Status == ItemStatus.Off)
 				return;
 
-			SensePanelRadioItem s = Sender as SensePanelRadioItem;
+			SensePanelRadioItem sprItm = Sender as SensePanelRadioItem;
 
-			string value = s.Tag.ToString();
-			string group = s.GroupName;
+			string value = sprItm.Tag.ToString();
+			string group = sprItm.GroupName;
 
 			switch (group)
 			{
@@ -1369,7 +1365,7 @@ namespace FentaTec
 		{
 			if (_wmFontCurrent == "По умолчанию" && _sFontCurrent == "По умолчанию")
 			{
-				string message = string.Format("Шрифты по умолчанию уже применяются на устройстве.\r\n\r\nПродолжить в любом случае?");
+				string message = "Шрифты по умолчанию уже применяются на устройстве.\r\n\r\nПродолжить в любом случае?";
 				DialogResult dlg = SenseMessageBox.Show(message, "Применить", SenseMessageBoxButtons.YesNo);
 
 				if (dlg == DialogResult.No)
@@ -1399,9 +1395,9 @@ namespace FentaTec
 			// ======================================================================
 			// > Soft Reset
 			// ======================================================================
-			string sRRestore = RegistryManager.GetKeyValue(_appName, "SoftResetMethod");
+			string softResetMethod = RegistryManager.GetKeyValue(_appName, "SoftResetMethod");
 
-			switch (sRRestore)
+			switch (softResetMethod)
 			{
 				// Manual Soft Reset
 				case "0":
@@ -1455,17 +1451,17 @@ namespace FentaTec
 		{
 			Cursor.Current = Cursors.WaitCursor;
 
-			bool uStatus = FontManager.UpdateLibrary(_directory, _serverAddress);
+			bool updateStatus = FontManager.UpdateLibrary(_directory, _serverAddress);
 
 			Cursor.Current = Cursors.Default;
 
-			if (uStatus)
+			if (updateStatus)
 			{
 				string itmMessageToDisplay = "Библиотека шрифтов успешно обновлена!";
 				SenseMessageBox.Show(itmMessageToDisplay, "Обновление успешно");
 				ProgramUpdate();
 			}
-			else if (!uStatus)
+			else if (!updateStatus)
 			{
 				string itmMessageToDisplay2 = "Произошла ошибка при попытке обновления библиотеки.\r\n\r\nПожалуйста, повторите попытку позже.";
 				SenseMessageBox.Show(itmMessageToDisplay2, "Ошибка обновления");
@@ -1474,15 +1470,15 @@ namespace FentaTec
 
 		private void ClearLocalFonts(object Sender)
 		{
-			bool cStatus = FontManager.ClearLocalLibrary(_directory);
+			bool clearStatus = FontManager.ClearLocalLibrary(_directory);
 
 			string itmMessageToDisplay = "";
 
-			if (cStatus)
+			if (clearStatus)
 			{
 				itmMessageToDisplay = "Библиотека шрифтов была успешно очищена.";
 			}
-			else if (!cStatus)
+			else if (!clearStatus)
 			{
 				itmMessageToDisplay = "Все не использующиеся шрифты были удалены из библиотеки.";
 			}
@@ -1492,15 +1488,15 @@ namespace FentaTec
 
 		private void ClearLocalPreviews(object Sender)
 		{
-			bool cStatus = FontManager.ClearLocalPreviews(_directory);
+			bool clearStatus = FontManager.ClearLocalPreviews(_directory);
 
 			string itmMessageToDisplay = "";
 
-			if (cStatus)
+			if (clearStatus)
 			{
 				itmMessageToDisplay = "Библиотека шрифтов была успешно очищена.";
 			}
-			else if (!cStatus)
+			else if (!clearStatus)
 			{
 				itmMessageToDisplay = "Превью всех неиспользуемых шрифтов удалены.";
 			}
@@ -1517,7 +1513,7 @@ namespace FentaTec
 
 			bool dlCompletedStatus = true;
 			int successCounter = 0;
-			int counter = fonts.Length;
+			int fontCount = fonts.Length;
 			string messageToDisplay = "";
 
 			Cursor.Current = Cursors.WaitCursor;
@@ -1549,10 +1545,10 @@ namespace FentaTec
 			}
 			else if (!dlCompletedStatus)
 			{
-				messageToDisplay = successCounter +" из " + counter +" превью были успешно загружены.";
+				messageToDisplay = successCounter +" из " + fontCount +" превью были успешно загружены.";
 				SenseMessageBox.Show(messageToDisplay, "Завершено");
 			}
-			else if (dlCompletedStatus == true)
+			else if (dlCompletedStatus)
 			{
 				messageToDisplay = "Превью всех шрифтов были успешно загружены!";
 				SenseMessageBox.Show(messageToDisplay, "Завершено");
@@ -1566,8 +1562,8 @@ namespace FentaTec
 			switch (currentVersion.CompareTo(installVersion))
 			{
 				case -1:
-					DialogResult iDResult = SenseMessageBox.Show("Доступно обновление программы!\r\n\r\nХотите установить его?", "Доступно обновление", SenseMessageBoxButtons.YesNo);
-					if (iDResult == DialogResult.Yes)
+					DialogResult installResult = SenseMessageBox.Show("Доступно обновление программы!\r\n\r\nХотите установить его?", "Доступно обновление", SenseMessageBoxButtons.YesNo);
+					if (installResult == DialogResult.Yes)
 					{
 						string downloadFile = _serverAddress + "\\FentaTec.CAB";
 

@@ -296,11 +296,11 @@ namespace FentaTec
             slcMainListCtrl.AddItem(spbItmRestoreFonts);
 
             // Create a SensePanelButtonItem and Add it to the list
-            SensePanelButtonItem spbItmSofteReset = new SensePanelButtonItem("spbItmSofteReset");
-            spbItmSofteReset.LabelText = "Soft reset the device";
-            spbItmSofteReset.Text = "Soft Reset";
-            spbItmSofteReset.OnClick += new SensePanelButtonItem.ClickEventHandler(SoftReset);
-            slcMainListCtrl.AddItem(spbItmSofteReset);
+            SensePanelButtonItem spbItmSoftReset = new SensePanelButtonItem("spbItmSoftReset");
+            spbItmSoftReset.LabelText = "Soft reset the device";
+            spbItmSoftReset.Text = "Soft Reset";
+            spbItmSoftReset.OnClick += new SensePanelButtonItem.ClickEventHandler(SoftReset);
+            slcMainListCtrl.AddItem(spbItmSoftReset);
 
 			// End loading
             slcMainListCtrl.EndUpdate();
@@ -485,7 +485,7 @@ namespace FentaTec
                         Microsoft.Win32.RegistryValueKind.DWord);
         }
 
-        private void spcItmP_OnStatusChanged(object Sender, ItemStatus Status)
+        private void spcItmPreview_OnStatusChanged(object Sender, ItemStatus Status)
         {
             string key = "DownloadPreview";
             string value = "";
@@ -770,7 +770,6 @@ namespace FentaTec
         private void DownloadPreviews(object Sender)
         {
             bool success = true;
-            bool one = true;
 
             string[] fonts = XMLManager.GetActiveFonts(_directory, null);
             Array.Sort(fonts);
@@ -810,7 +809,7 @@ namespace FentaTec
                 message = downloaded + " of " + length + " font previews were downloaded successfully.";
                 SenseMessageBox.Show(message, "Complete", SenseMessageBoxButtons.OK);
             }
-            else if (success == one)
+            else if (success)
             {
                 message = "All font previews were downloaded successfully!";
                 SenseMessageBox.Show(message, "Complete", SenseMessageBoxButtons.OK);
@@ -1305,7 +1304,7 @@ namespace FentaTec
                             spcItmPreview.Status = ItemStatus.On;
                             break;
                     }
-                    spcItmPreview.OnStatusChanged += new SensePanelCheckboxItem.StatusEventHandler(spcItmP_OnStatusChanged);
+                    spcItmPreview.OnStatusChanged += new SensePanelCheckboxItem.StatusEventHandler(spcItmPreview_OnStatusChanged);
                     spmItmTemp.Children.Add(spcItmPreview);
 
                     // Create a SensePanelButtonItem and Add it to the child panel
@@ -1396,8 +1395,7 @@ namespace FentaTec
                     Cursor.Current = Cursors.Default;
                 }
                 
-                Bitmap bitmap = new Bitmap(_directory + "\\PREVIEWS\\" + font + ".png");
-                Image image = bitmap;
+                Image image = new Bitmap(_directory + "\\PREVIEWS\\" + font + ".png");
                 pbxPreview.Height = image.Height;
                 if (this.Width < image.Width)
                     pbxPreview.SizeMode = PictureBoxSizeMode.StretchImage;
