@@ -23,10 +23,6 @@ namespace Loader
 
             try
             {
-                SizeF orgAutoScaleDimensions = new SizeF(0, 0);
-                if (inst is ContainerControl)
-                    orgAutoScaleDimensions = ((ContainerControl)inst).AutoScaleDimensions;
-
                 CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
                 string resource_name = t.FullName + "." + culture.Name + ".resources";
                 Stream s = t.Assembly.GetManifestResourceStream(resource_name);                
@@ -214,11 +210,11 @@ namespace Loader
 
                 if (has_resource_table.ContainsKey("$this.AutoScaleDimensions"))
                 {
-                    Object objOrgAutoScaleDimentions = resources.GetObject("$this.AutoScaleDimensions");
+                    Object objOrgAutoScaleDimensions = resources.GetObject("$this.AutoScaleDimensions");
                     
-                    if (objOrgAutoScaleDimentions is Size)
+                    if (objOrgAutoScaleDimensions is Size)
                     {
-                        Size size = (Size)objOrgAutoScaleDimentions;
+                        Size size = (Size)objOrgAutoScaleDimensions;
                         ((ContainerControl)inst).AutoScaleDimensions = new SizeF(size.Width, size.Height);
                     }
                 }
